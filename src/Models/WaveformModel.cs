@@ -1,0 +1,12 @@
+namespace MPSimulator.Models
+{
+    /// <summary>
+    /// Has no state or behaviour.
+    /// </summary>
+    public class WaveformModel
+    {
+        public WaveformModel()
+        {
+        }
+    }
+}
