@@ -5,7 +5,6 @@ using MPSimulator.Business;
 using MPSimulator.Message;
 using MPSimulator.ViewModels;
 using System;
-using MPSDK.Decode;
 
 
 namespace MPSimulator.Models

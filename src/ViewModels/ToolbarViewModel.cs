@@ -7,7 +7,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using MPModel.Tools.UndoRedo.Memento;
 using MPReplay.Business;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MPSimulator.Business.UndoRedo;
 using MPModel.Tools.Task;
 using WPFControls.Behaviors;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using MPSimulator.Business;
 using MPSimulator.Models;
 using MPSimulator.ViewModels.Waveform;
