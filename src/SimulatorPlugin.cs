@@ -353,9 +353,8 @@ namespace MPSimulator
                 var fileToSave = parameters["SAP_PARAM_FILENAME"];
                 if (Path.GetExtension(fileToSave) != ".mpscenario")
                 {
-                    // Replacing the extension also drops the directory, so "C:\a\b.txt" becomes
-                    // "b.mpscenario", resolved against the current directory.
-                    fileToSave = Path.GetFileNameWithoutExtension(fileToSave) + ".mpscenario";
+                    // Only the extension is replaced, so "C:\a\b.txt" becomes "C:\a\b.mpscenario".
+                    fileToSave = Path.ChangeExtension(fileToSave, ".mpscenario");
                 }
                 
                 string configFile = parameters.ContainsKey("SAP_PARAM_CONFIG_FILENAME") ? parameters["SAP_PARAM_CONFIG_FILENAME"] : string.Empty;
@@ -472,8 +471,7 @@ namespace MPSimulator
         }
 
         /// <summary>
-        /// As with scenarios, a wrong extension is replaced by ".mpscript" and the directory is
-        /// dropped.
+        /// As with scenarios, a wrong extension is replaced by ".mpscript" in the same directory.
         /// </summary>
         private string SaveAsScript(object param, bool napaMode = false)
         {
@@ -487,7 +485,7 @@ namespace MPSimulator
                 var filename = parameters["SAP_PARAM_FILENAME"];
                 if (Path.GetExtension(filename) != ".mpscript")
                 {
-                    filename = Path.GetFileNameWithoutExtension(filename) + ".mpscript";
+                    filename = Path.ChangeExtension(filename, ".mpscript");
                 }
 
                 string configFilename = parameters.ContainsKey("SAP_PARAM_CONFIG_FILENAME") ? parameters["SAP_PARAM_CONFIG_FILENAME"] : string.Empty;
@@ -658,7 +656,7 @@ namespace MPSimulator
                 bool ok2 = false;
                 CrossThreadUtility.InvokeAction(() =>
                 {
-                    ok2 = LoadPluginFile(filename);
+                    ok2 = LoadSimulatorFile(filename, napaMode);
                 });
 
                 if (ok2)
@@ -680,8 +678,7 @@ namespace MPSimulator
                         _waitSimunationFinish.WaitOne(10 * 10000);
                         SimulatorController.ActionFinished -= SimulatorControllerOnActionFinished;
 
-                        // Uses the last recorded action result; LoadPluginFile is not given
-                        // napaMode here, unlike Open.
+                        // Uses the last recorded action result.
                         var actionResultOk = _actionResult.LastOrDefault();
 
                         if (actionResultOk.Result)

@@ -8,7 +8,6 @@ using MPModel.Resources;
 using MPModel.Tools.Wpf;
 using MPReplay.Business;
 using System.Xml.Serialization;
-using MPSDK.ICFunctionalities;
 using MPSDK.SignalGeneration;
 using MPSimulator.Annotations;
 using MPSimulator.ViewModels.Waveform;

@@ -1,5 +1,4 @@
 using MPModel.Tools;
-using MPModel.Tools.BinaryFile;
 using MPSDK;
 using MPSDK.Coupler.CouplerType;
 using MPSDK.MPCom.Enumeration;

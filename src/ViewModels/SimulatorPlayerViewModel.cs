@@ -316,9 +316,7 @@ namespace MPSimulator.ViewModels
       set
       {
         _selectedRequests = value;
-        // The notification names "SelectedItems", not "SelectedRequests", so a binding on
-        // SelectedRequests is not refreshed by this setter.
-        this.RaisePropertyChanged("SelectedItems");
+        this.RaisePropertyChanged("SelectedRequests");
       }
     }
 

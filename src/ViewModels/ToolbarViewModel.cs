@@ -5,13 +5,12 @@ using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.Messaging;
 using MPModel.Tools.UndoRedo.Memento;
 using MPReplay.Business;
-using CommonServiceLocator;
 using MPSimulator.Business.UndoRedo;
-using MPModel.Tools.Task;
+using MPSimulator.Message;
 using WPFControls.Behaviors;
-using System.Windows;
 
 namespace MPSimulator.ViewModels
 {
@@ -40,8 +39,8 @@ namespace MPSimulator.ViewModels
             set
             {
                 _masterModel = value;
-                // The history is bound to this Requests collection instance. If the scenario's
-                // list is replaced later, the history still tracks the old one.
+                // The history is bound to this Requests collection instance; it is rebuilt when
+                // another scenario becomes current.
                 _history = value != null ? new UndoRedoHistory<ObservableCollection<IReaderRequest>>(value.CurrentScenario.Requests, 100) : null;
             }
         }
@@ -84,6 +83,7 @@ namespace MPSimulator.ViewModels
             // Bound to the master view model passed in, so the constructor requires a non-null
             // master.
             ExecuteCommand = new RelayCommand(MasterModel.StartSimulation, MasterModel.CanStartSimulation);
+            Messenger.Default.Register<ScenarioChangedMessage>(this, m => MasterModel = _masterModel);
 
 
         }
@@ -242,7 +242,9 @@ namespace MPSimulator.ViewModels
 
             foreach (IReaderRequest request in tmp.OrderBy(r => r.Index))
             {
-                MasterModel.CurrentScenario.Requests.Remove(request);
+                int index = MasterModel.CurrentScenario.Requests.IndexOf(request);
+                MasterModel.CurrentScenario.Requests.RemoveAt(index);
+                _history.Do(new RemoveRequestMemento(request, index));
             }
 
             MasterModel.SetCommandLines();

@@ -4,6 +4,7 @@ using MPModel.Tools.MpatFormat;
 using MPSDK;
 using MPSDK.MPCom.Enumeration;
 using MPSDK.Scope;
+using MPSDK.SignalGeneration;
 using SignalComponentModules.ModulationFinder.AutomaticModulationFinder;
 using SignalProcessing.DemodulatorFunctions;
 using SignalProcessing.DemodulatorFunctions.ObjectModel;

@@ -1,6 +1,7 @@
 using MP300Modules;
 using MP300Modules.Enums;
 using MPSDK.MPCom.Enumeration.ContactLess;
+using MPSDK.SignalGeneration;
 using System.Collections.Generic;
 using SignalProcessing.DemodulatorFunctions;
 using SignalProcessing.DemodulatorFunctions.ObjectModel;

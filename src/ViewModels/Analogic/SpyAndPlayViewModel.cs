@@ -22,10 +22,9 @@ using MPModel.Resources;
 using MPModel.Tools.MpatFormat;
 using MPModel.Tools.Serialization;
 using MPModel.Tools.Wpf;
-using MPScript.Converter;
-using MPScript.Threads;
 using MPScript.Utils.ModulationStrategy;
 using MPSDK;
+using MPSDK.MPCom.Enumeration;
 using MPSDK.MPCom.Enumeration.ContactLess;
 using MPSDK.Protocol;
 using MPSDK.Scope;
@@ -39,12 +38,10 @@ using Ookii.Dialogs.Wpf;
 using SignalComponentModules.ModulationFinder.AutomaticModulationFinder;
 using SignalProcessing.DemodulatorFunctions;
 using SignalProcessing.EstimatorFunctions;
-using SignalProcessing.EstimatorFunctions.ObjectModel;
 using SignalProcessing.FilterFunctions;
 using SignalProcessing.ObjectModel;
 using SignalProcessing.Tools;
 using SignalProcessing.Tools.ObjectModel;
-using EClDataRate = MPSDK.MPCom.Enumeration.ContactLess.EClDataRate;
 using EClDataRateRx = MPSDK.MPCom.Enumeration.ContactLess.EClDataRateRx;
 using EClDataRateTx = MPSDK.MPCom.Enumeration.ContactLess.EClDataRateTx;
 using EModulationType = SignalProcessing.ObjectModel.EModulationType;
@@ -57,8 +54,8 @@ namespace MPSimulator.ViewModels.Analogic
         private const int NbPoint = 5000;
         private string _name;
         private string _description;
-        private EClCardType _cardType = EClCardType.Type_A;
-        private EClDataRateRx _dataRate = EClDataRateRx.Rate_106;
+        private EClCardType _cardType = EClCardType.CLT_ISO14443_4A_ATQA;
+        private EClDataRateRx _dataRate = EClDataRateRx.DR_ASK_106;
         private readonly SimulatorPlayerController _controller;
         private Signal _signal;
         private IModulation _modulation;
@@ -107,11 +104,11 @@ namespace MPSimulator.ViewModels.Analogic
 
         public List<EClCardType> CardTypes
         {
-            get { return Enum.GetValues(typeof(EClCardType)).Cast<EClCardType>().Where(t => t == EClCardType.Type_A || t == EClCardType.Type_B || t == EClCardType.Type_F_212 || t == EClCardType.Type_F_424 || t == EClCardType.Type_V).ToList(); }
+            get { return Enum.GetValues(typeof(EClCardType)).Cast<EClCardType>().Where(t => t == EClCardType.CLT_ISO14443_4A_ATQA || t == EClCardType.CLT_ISO14443_4B_ATQB || t == EClCardType.Type_F_212 || t == EClCardType.Type_F_424 || t == EClCardType.CLT_ISOVCD_ICODE2).ToList(); }
         }
         public List<EClDataRateRx> DataRates
         {
-            get { return Enum.GetValues(typeof(EClDataRateRx)).Cast<EClDataRateRx>().Where(t => t == EClDataRateRx.Rate_106 || t == EClDataRateRx.Rate_212 || t == EClDataRateRx.Rate_424 || t == EClDataRateRx.Rate_848).ToList(); }
+            get { return Enum.GetValues(typeof(EClDataRateRx)).Cast<EClDataRateRx>().Where(t => t == EClDataRateRx.DR_ASK_106 || t == EClDataRateRx.DR_ASK_212 || t == EClDataRateRx.DR_ASK_424 || t == EClDataRateRx.DR_ASK_848).ToList(); }
         }
 
         public void OnCaptureAcquisition()
@@ -441,15 +438,15 @@ namespace MPSimulator.ViewModels.Analogic
         {
             switch (cardType)
             {
-                case EClCardType.Type_A:
+                case EClCardType.CLT_ISO14443_4A_ATQA:
                     return EModulationType.A;
-                case EClCardType.Type_B:
+                case EClCardType.CLT_ISO14443_4B_ATQB:
                     return EModulationType.B;
                 case EClCardType.Type_F_424:
                 case EClCardType.Type_F_212:
                 case EClCardType.Type_F_106:
                     return EModulationType.F;
-                case EClCardType.Type_V:
+                case EClCardType.CLT_ISOVCD_ICODE2:
                     return EModulationType.VICINITY;
                 default:
                     return EModulationType.A;
@@ -459,11 +456,11 @@ namespace MPSimulator.ViewModels.Analogic
         {
             switch (_cardType)
             {
-                case EClCardType.Type_A:
+                case EClCardType.CLT_ISO14443_4A_ATQA:
                     _deviceHandle = new CDevicesHandlerTypeA(_controller.Coupler, null, null, false);
                     _commandsHandler = new CCommandsHandlerTypeA(_deviceHandle.ProtocolInterface as IR14443_TypeA);
                     break;
-                case EClCardType.Type_B:
+                case EClCardType.CLT_ISO14443_4B_ATQB:
                     _deviceHandle = new CDevicesHandlerTypeB(_controller.Coupler, null, null, false);
                     _commandsHandler = new CCommandsHandlerTypeB(_deviceHandle.ProtocolInterface as IR14443_TypeB);
                     break;
@@ -475,7 +472,7 @@ namespace MPSimulator.ViewModels.Analogic
                     _deviceHandle = new CDevicesHandlerNFCF424(_controller.Coupler, null, null, true);
                     _commandsHandler = new CCommandsHandlerNFCF(_deviceHandle.ProtocolInterface as IRNfc);
                     break;
-                case EClCardType.Type_V:
+                case EClCardType.CLT_ISOVCD_ICODE2:
                     _deviceHandle = new DevicesHandlerVicinity(_controller.Coupler, null, null, false);
                     _commandsHandler = new CommandsHandlerVicinity(_deviceHandle.ProtocolInterface as IR15693);
                     break;
@@ -511,10 +508,10 @@ namespace MPSimulator.ViewModels.Analogic
             IModulation modulation;
             switch (_cardType)
             {
-                case EClCardType.Type_A:
+                case EClCardType.CLT_ISO14443_4A_ATQA:
                     modulation = automaticModulationFinder.AnalyzeTypeA(_signal);
                     break;
-                case EClCardType.Type_B:
+                case EClCardType.CLT_ISO14443_4B_ATQB:
                     modulation = automaticModulationFinder.AnalyzeTypeB(_signal);
                     break;
                 case EClCardType.Type_F_424:
@@ -522,7 +519,7 @@ namespace MPSimulator.ViewModels.Analogic
                 case EClCardType.Type_F_106:
                     modulation = automaticModulationFinder.AnalyzeTypeF(_signal);
                     break;
-                case EClCardType.Type_V:
+                case EClCardType.CLT_ISOVCD_ICODE2:
                     modulation = automaticModulationFinder.AnalyzeTypeVicinity(_signal);
                     break;
                 default:
@@ -757,17 +754,17 @@ namespace MPSimulator.ViewModels.Analogic
         {
             switch (_cardType)
             {
-                case EClCardType.Type_A:
+                case EClCardType.CLT_ISO14443_4A_ATQA:
                     var adjusterConsignesA = (AModulation)_modulation;
                     return SignalCreationTools.ReplicateTypeALowDataRateSignal(_signal, adjusterConsignesA, true);
-                case EClCardType.Type_B:
+                case EClCardType.CLT_ISO14443_4B_ATQB:
                     var adjusterConsignesB = (BModulation)_modulation;
                     return SignalCreationTools.ReplicateTypeBRateSignal(_signal, adjusterConsignesB, _dataRate.ConvertEClDataRateRxToDataRate(), true);
                 case EClCardType.Type_F_424:
                 case EClCardType.Type_F_212:
                     var adjusterConsignesF = (BModulation)_modulation;
                     return SignalCreationTools.ReplicateTypeFRateSignal(_signal, adjusterConsignesF, _dataRate.ConvertEClDataRateRxToDataRate(), true);
-                case EClCardType.Type_V:
+                case EClCardType.CLT_ISOVCD_ICODE2:
                     var adjusterConsignesVicinity = (VicinityModulation)_modulation;
                     return SignalCreationTools.ReplicateTypeVicinitySignal(_signal, adjusterConsignesVicinity, true);
                 default:
@@ -843,10 +840,10 @@ namespace MPSimulator.ViewModels.Analogic
 
             switch (_cardType)
             {
-                case EClCardType.Type_A:
+                case EClCardType.CLT_ISO14443_4A_ATQA:
                     modulation = automaticModulationFinder.AnalyzeTypeA(signal);
                     break;
-                case EClCardType.Type_B:
+                case EClCardType.CLT_ISO14443_4B_ATQB:
                     modulation = automaticModulationFinder.AnalyzeTypeB(signal);
                     break;
                 case EClCardType.Type_F_424:
@@ -854,7 +851,7 @@ namespace MPSimulator.ViewModels.Analogic
                 case EClCardType.Type_F_106:
                     modulation = automaticModulationFinder.AnalyzeTypeF(signal);
                     break;
-                case EClCardType.Type_V:
+                case EClCardType.CLT_ISOVCD_ICODE2:
                     modulation = automaticModulationFinder.AnalyzeTypeVicinity(signal);
                     break;
                 default:
@@ -918,15 +915,15 @@ namespace MPSimulator.ViewModels.Analogic
                 Set(() => CardType, ref _cardType, value);
                 if (_cardType == EClCardType.Type_F_212)
                 {
-                    DataRate = EClDataRateRx.Rate_212;
+                    DataRate = EClDataRateRx.DR_ASK_212;
                 }
                 else if (_cardType == EClCardType.Type_F_424)
                 {
-                    DataRate = EClDataRateRx.Rate_424;
+                    DataRate = EClDataRateRx.DR_ASK_424;
                 }
                 else
                 {
-                    DataRate = EClDataRateRx.Rate_106;
+                    DataRate = EClDataRateRx.DR_ASK_106;
                 }
                 // Also runs when a setup is displayed, since DisplaySetup assigns CardType.
                 DisplayAcquiredTrace();

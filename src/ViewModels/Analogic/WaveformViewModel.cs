@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using MPModel.Tools.MpatFormat;
 using MPScript.Utils.ModulationStrategy;
 using SignalComponentModules.ModulationFinder.ManualModulationFinderControl.ViewModel;
-using SignalProcessing.EstimatorFunctions.ObjectModel;
+using SignalProcessing.ObjectModel;
 using WPFControls.Waveform.Graph;
 using System.Collections.Generic;
 

@@ -409,12 +409,12 @@ namespace MPSimulator.ViewModels.Waveform
 
         public override EClCardType GetCardType()
         {
-            return EClCardType.TYPE_A;
+            return EClCardType.CLT_ISO14443_4A_ATQA;
         }
 
         public override EClDataRateRx GetDataRate()
         {
-            return EClDataRateRx.RATE_106;
+            return EClDataRateRx.DR_ASK_106;
         }
 
         /// <summary>

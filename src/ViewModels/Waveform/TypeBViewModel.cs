@@ -1,6 +1,7 @@
 using System;
 using MPSDK.MPCom.Enumeration.ContactLess;
 using MPSDK.Scope.MeasurementResult;
+using MPSDK.SignalGeneration;
 using MPSimulator.Views.Waveform;
 
 namespace MPSimulator.ViewModels.Waveform
@@ -23,12 +24,12 @@ namespace MPSimulator.ViewModels.Waveform
         private double _overshootMeasured;
 
         /// <summary>
-        /// _dataRate is never assigned in this class, so GetDataRate returns the enum default; the
-        /// constructor argument is not stored.
+        /// The receive rate that matches the transmit rate given to the constructor.
         /// </summary>
         private EClDataRateRx _dataRate;
         public TypeBViewModel(EClDataRateTx dataRate) : base(new TypeBView())
         {
+            _dataRate = (EClDataRateRx)Enum.Parse(typeof(EClDataRateRx), dataRate.ToString());
         }
 
 
@@ -137,8 +138,7 @@ namespace MPSimulator.ViewModels.Waveform
         }
 
         /// <summary>
-        /// Fills only the expected values; isExpected is not read, and measured values are left
-        /// unchanged.
+        /// Fills the expected values, or the measured ones when isExpected is false.
         /// </summary>
         public override void SetResult(PcdWaveformMeasurement waveform, bool isExpected)
         {
@@ -150,11 +150,22 @@ namespace MPSimulator.ViewModels.Waveform
                 throw new ArgumentException("Invalid waveform type captured (Type B expected)", "waveform");
             }
 
-            TfExpected = typeB.Tf;
-            TrExpected = typeB.Tr;
-            MExpected = typeB.M;
-            UndershootExpected = typeB.Undershoot;
-            OvershootExpected = typeB.Overshoot;
+            if (isExpected)
+            {
+                TfExpected = typeB.Tf;
+                TrExpected = typeB.Tr;
+                MExpected = typeB.M;
+                UndershootExpected = typeB.Undershoot;
+                OvershootExpected = typeB.Overshoot;
+            }
+            else
+            {
+                TfMeasured = typeB.Tf;
+                TrMeasured = typeB.Tr;
+                MMeasured = typeB.M;
+                UndershootMeasured = typeB.Undershoot;
+                OvershootMeasured = typeB.Overshoot;
+            }
         }
 
         /// <summary>
@@ -168,7 +179,7 @@ namespace MPSimulator.ViewModels.Waveform
 
         public override EClCardType GetCardType()
         {
-            return EClCardType.TYPE_B;
+            return EClCardType.CLT_ISO14443_4B_ATQB;
         }
 
         public override EClDataRateRx GetDataRate()

@@ -118,17 +118,17 @@ namespace MPSimulator.ViewModels.Waveform
             set
             {
                 Set(() => CardType, ref _cardType, value);
-                if (_cardType == EClCardType.V_ICLASS)
+                if (_cardType == EClCardType.Type_F_212)
                 {
-                    DataRate = EClDataRateRx.RATE_212;
+                    DataRate = EClDataRateRx.DR_ASK_212;
                 }
-                else if (_cardType == EClCardType.TITANIUM)
+                else if (_cardType == EClCardType.Type_F_424)
                 {
-                    DataRate = EClDataRateRx.RATE_424;
+                    DataRate = EClDataRateRx.DR_ASK_424;
                 }
                 else
                 {
-                    DataRate = EClDataRateRx.RATE_106;
+                    DataRate = EClDataRateRx.DR_ASK_106;
                 }
                 UpdateDefaultPoling();
             }
@@ -149,11 +149,11 @@ namespace MPSimulator.ViewModels.Waveform
             get
             {
                 return Enum.GetValues(typeof(EClCardType)).Cast<EClCardType>().Where(
-                    t => t == EClCardType.TYPE_A ||
-                         t == EClCardType.TYPE_B ||
-                         t == EClCardType.V_ICLASS ||
-                     t == EClCardType.TITANIUM ||
-                         t == EClCardType.CALYPSO).ToList();
+                    t => t == EClCardType.CLT_ISO14443_4A_ATQA ||
+                         t == EClCardType.CLT_ISO14443_4B_ATQB ||
+                         t == EClCardType.Type_F_212 ||
+                     t == EClCardType.Type_F_424 ||
+                         t == EClCardType.CLT_ISOVCD_ICODE2).ToList();
             }
         }
 
@@ -161,10 +161,10 @@ namespace MPSimulator.ViewModels.Waveform
         {
             get { 
                 return Enum.GetValues(typeof(EClDataRateRx)).Cast<EClDataRateRx>().Where(
-                    t => t == EClDataRateRx.RATE_106 ||
-                         t == EClDataRateRx.RATE_212 ||
-                     t == EClDataRateRx.RATE_848 ||
-                     t == EClDataRateRx.RATE_424
+                    t => t == EClDataRateRx.DR_ASK_106 ||
+                         t == EClDataRateRx.DR_ASK_212 ||
+                     t == EClDataRateRx.DR_ASK_848 ||
+                     t == EClDataRateRx.DR_ASK_424
                     ).ToList();
             }
         }
@@ -183,21 +183,21 @@ namespace MPSimulator.ViewModels.Waveform
             // unchanged.
             switch (_cardType)
             {
-                case EClCardType.TYPE_A:
+                case EClCardType.CLT_ISO14443_4A_ATQA:
                     PollingCommand = "26";
                     AddCrcPcd = false;
                     break;
-                case EClCardType.TYPE_B:
+                case EClCardType.CLT_ISO14443_4B_ATQB:
                    PollingCommand = "050000";
                     AddCrcPcd = true;
                     break;
-               case EClCardType.TYPE_B_PRIME:
-                case EClCardType.TITANIUM:
-                case EClCardType.V_ICLASS:
+               case EClCardType.Type_F_106:
+                case EClCardType.Type_F_424:
+                case EClCardType.Type_F_212:
                     PollingCommand = "0600FFFF0000";
                     AddCrcPcd = true;
                     break;
-                case EClCardType.CALYPSO:
+                case EClCardType.CLT_ISOVCD_ICODE2:
                     PollingCommand = "260100";
                     AddCrcPcd = true;
                     break;
