@@ -4,7 +4,6 @@ using MPModel.Resources;
 using MPModel.Tools;
 using MPSimulator.Models;
 using System.Collections.Generic;
-using File = Alphaleonis.Win32.Filesystem.File;
 using Path = Alphaleonis.Win32.Filesystem.Path;
 
 namespace MPSimulator.Business

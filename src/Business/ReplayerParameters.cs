@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using System.Windows;
 using GalaSoft.MvvmLight.Command;
 using CommonServiceLocator;
 using MPModel.Resources;

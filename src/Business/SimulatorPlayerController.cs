@@ -1,4 +1,3 @@
-using Alphaleonis.Win32.Filesystem;
 using DecodeUtils.Events;
 using GalaSoft.MvvmLight.Messaging;
 using MPModel.Enums;

@@ -1,6 +1,5 @@
 // Stand-in for the host program's library MPModel (MPModel.Tools.Wpf): modal message boxes and modal dialogs
 // owned by the application's main window.
-using System;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using MPModel.Enums;

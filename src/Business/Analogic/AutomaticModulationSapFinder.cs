@@ -1,12 +1,9 @@
 using MP300Modules;
 using MP300Modules.Enums;
-using MPModel.Tools.MpatFormat;
 using MPSDK;
-using MPSDK.MPCom.Enumeration;
 using MPSDK.Scope;
 using MPSDK.SignalGeneration;
 using SignalComponentModules.ModulationFinder.AutomaticModulationFinder;
-using SignalProcessing.DemodulatorFunctions;
 using SignalProcessing.DemodulatorFunctions.ObjectModel;
 using SignalProcessing.FilterFunctions;
 using SignalProcessing.ObjectModel;
@@ -14,7 +11,6 @@ using SignalProcessing.Tools.ObjectModel;
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Linq;
 
 namespace MPSimulator.Business.Analogic
 {

@@ -1,12 +1,9 @@
 using MP300Modules;
 using MP300Modules.Enums;
-using MPSDK.MPCom.Enumeration.ContactLess;
 using MPSDK.SignalGeneration;
 using System.Collections.Generic;
-using SignalProcessing.DemodulatorFunctions;
 using SignalProcessing.DemodulatorFunctions.ObjectModel;
 using SignalProcessing.FilterFunctions;
-using SignalProcessing.ObjectModel;
 using SignalProcessing.Tools.ObjectModel;
 
 namespace MPSimulator.Business.Analogic

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using MPScript.Utils.ModulationStrategy;
 using SignalProcessing.ObjectModel;
-using SignalProcessing.Tools.ObjectModel;
 
 namespace MPSimulator.ViewModels.Analogic
 {

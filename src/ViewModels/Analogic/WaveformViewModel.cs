@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
-using MPModel.Tools.MpatFormat;
 using MPScript.Utils.ModulationStrategy;
 using SignalComponentModules.ModulationFinder.ManualModulationFinderControl.ViewModel;
 using SignalProcessing.ObjectModel;

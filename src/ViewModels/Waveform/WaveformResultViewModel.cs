@@ -3,7 +3,6 @@ using GalaSoft.MvvmLight;
 using MPSDK.MPCom.Enumeration.ContactLess;
 using MPSDK.Scope.MeasurementResult;
 using MPSDK.SignalGeneration;
-using MPSimulator.Views.Waveform;
 
 namespace MPSimulator.ViewModels.Waveform
 {
