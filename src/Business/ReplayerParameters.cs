@@ -336,6 +336,7 @@ namespace MPSimulator.Business
 			RepeatCount = param.RepeatCount;
 			BeginFilter = param.BeginFilter;
 			AddFdtToScript = param.AddFdtToScript;
+			ExpectedErrorCode = param.ExpectedErrorCode;
 		    EmvDecoding = param.EmvDecoding;
 			EndFilter = param.EndFilter;
 			GetTraceTiming = param.GetTraceTiming;

@@ -373,13 +373,14 @@ namespace MPSimulator.ViewModels
         }
 
         /// <summary>
-        /// In this path the history is recorded before the move is applied and command lines are
-        /// not refreshed, the reverse order of MoveCommandNextTo.
+        /// In this path the history is recorded before the move is applied, the reverse order of
+        /// MoveCommandNextTo; the command lines are refreshed after it, as there.
         /// </summary>
         private void MoveItem(int oldIndex, int newIndex)
         {
             _history.Do(new MoveRequestMemento(oldIndex, newIndex));
             MasterModel.CurrentScenario.Requests.Move(oldIndex, newIndex);
+            MasterModel.SetCommandLines();
         }
 
         /// <summary>
