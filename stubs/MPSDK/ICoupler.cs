@@ -19,7 +19,7 @@ namespace MPSDK
         List<CLicense> GetLicenses();
 
         /// <summary>
-        /// Ends the exchange under way (or the next one, if none is under way).
+        /// Ends the exchange under way.
         /// </summary>
         void Abort();
 

@@ -145,31 +145,25 @@ namespace MPSDK.Coupler.CouplerType
             received = null;
             lock (_sync)
             {
-                if (!_abortRequested)
-                {
-                    if (cardMode)
-                    {
-                        return 2;
-                    }
-                    string answer;
-                    if (_answerTable.TryGetValue(Hex.ToHex(pcdFrame), out answer))
-                    {
-                        received = Hex.ToBytes(answer);
-                        return 0;
-                    }
-                    // No card answers: wait out the timeout, unless Abort comes first.
-                    Stopwatch watch = Stopwatch.StartNew();
-                    while (!_abortRequested && watch.ElapsedMilliseconds < timeout)
-                    {
-                        Monitor.Wait(_sync, TimeSpan.FromMilliseconds(timeout - watch.ElapsedMilliseconds));
-                    }
-                    if (!_abortRequested)
-                    {
-                        return 1;
-                    }
-                }
+                // Abort ends the exchange under way only: one asked for between exchanges is dropped here.
                 _abortRequested = false;
-                return 3;
+                if (cardMode)
+                {
+                    return 2;
+                }
+                string answer;
+                if (_answerTable.TryGetValue(Hex.ToHex(pcdFrame), out answer))
+                {
+                    received = Hex.ToBytes(answer);
+                    return 0;
+                }
+                // No card answers: wait out the timeout, unless Abort comes first.
+                Stopwatch watch = Stopwatch.StartNew();
+                while (!_abortRequested && watch.ElapsedMilliseconds < timeout)
+                {
+                    Monitor.Wait(_sync, TimeSpan.FromMilliseconds(timeout - watch.ElapsedMilliseconds));
+                }
+                return _abortRequested ? 3 : 1;
             }
         }
     }
