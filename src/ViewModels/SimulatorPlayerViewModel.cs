@@ -740,11 +740,8 @@ namespace MPSimulator.ViewModels
       {
         MessageBoxTools.ShowModal(String.Format("An error occurred during simulation.\r\nMessage : {0}", ex.Message), "Simulation Error");
         IsRunning = false;
-      }
-      finally
-      {
-        // The Start/Stop buttons go back to idle as soon as the controller call returns. If the
-        // replay keeps going asynchronously, they therefore do not follow IsRunning.
+        // A run that did not start puts the Start/Stop buttons back to idle at once; a started
+        // one keeps Stop enabled until Controller_ActionFinished.
         IsStartSimulationEnabled = true;
         IsStopSimulationEnabled = false;
       }

@@ -652,10 +652,9 @@ namespace MPSimulator.ViewModels.Analogic
 
             // Bisection on the generator field strength, in thousandths, over the range 0 to 2000,
             // starting at the top value 2000. It stops when the measured V1 is within 1 % of the
-            // target V1, or when the bounds meet. Each pass halves the gap, so at most about 11
-            // passes are needed (2000 -> 1000 -> 500 ...). With integer division the bounds can
-            // stay one apart and never meet. In that case only the 1 % test ends the loop.
-            while (!okForAdjustFieldStrength && confMaxFieldStrengthThousand != confMinFieldStrengthThousand)
+            // target V1, or when the bounds are one apart, the finest step there is. Each pass
+            // halves the gap, so at most about 11 passes are needed (2000 -> 1000 -> 500 ...).
+            while (!okForAdjustFieldStrength && confMaxFieldStrengthThousand - confMinFieldStrengthThousand > 1)
             {
                 _deviceHandle.SetFieldStrengthThousand(testFieldStrengthThousand);
                 _deviceHandle.AdjustRxChannel();
