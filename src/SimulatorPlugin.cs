@@ -432,8 +432,8 @@ namespace MPSimulator
                 }
                 if (noLoadInterpreter)
                 {
-                    // The flag is cleared only on success, so after a failed load it stays set for
-                    // the next run.
+                    // The flag holds for this load only; it is cleared whether the load succeeds
+                    // or fails.
                     SimulatorController.NoLoadInterpreter = true;
                 }
                 bool ok = false;
@@ -445,7 +445,7 @@ namespace MPSimulator
                 {
                     // Scenario files keep their own path; any other file is shown in the scenario
                     // view by name only.
-                    if (Path.GetExtension(filename) != ".mpscenario")
+                    if (!string.Equals(Path.GetExtension(filename), ".mpscenario", StringComparison.OrdinalIgnoreCase))
                     {
                         _viewModelLocator.SimulatorPlayerViewModel.ScenarioViewModel.FilePath = Path.GetFileName(filename);
                     }
@@ -454,6 +454,7 @@ namespace MPSimulator
                     return command + ' ' + "DONE";
                 }
 
+                SimulatorController.NoLoadInterpreter = false;
                 result = command + ' ' + "FAIL" + ' ' + "SAP2100" + ' ' +
                          "Error while loading the file ";
             }
@@ -662,7 +663,7 @@ namespace MPSimulator
                     try
                     {
                         //Set path
-                        if (Path.GetExtension(filename) != ".mpscenario")
+                        if (!string.Equals(Path.GetExtension(filename), ".mpscenario", StringComparison.OrdinalIgnoreCase))
                         {
                             _viewModelLocator.SimulatorPlayerViewModel.ScenarioViewModel.FilePath = Path.GetFileName(filename);
                         }
@@ -672,9 +673,13 @@ namespace MPSimulator
                         _waitSimunationFinish.Reset();
                         SimulatorController.StartSimulation(stopOnError);
                         // Waits at most 100000 ms (10 * 10000) whatever the timeout parameter
-                        // says, and goes on even if no finish was signalled.
-                        _waitSimunationFinish.WaitOne(10 * 10000);
+                        // says; a run that has not finished by then fails.
+                        bool finished = _waitSimunationFinish.WaitOne(10 * 10000);
                         SimulatorController.ActionFinished -= SimulatorControllerOnActionFinished;
+                        if (!finished)
+                        {
+                            return command + ' ' + "FAIL" + ' ' + "Error the simulation did not finish";
+                        }
 
                         // Uses the last recorded action result.
                         var actionResultOk = _actionResult.LastOrDefault();
@@ -689,10 +694,11 @@ namespace MPSimulator
                                    actionResultOk.Error.Message;
                         }
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        SimulatorController.ActionFinished -= SimulatorControllerOnActionFinished;
                         return command + ' ' + "FAIL" + ' ' +
-                               _actionResult.LastOrDefault().Error.Message;
+                               ex.Message;
                     }
 
                 }

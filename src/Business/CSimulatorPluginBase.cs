@@ -250,11 +250,11 @@ namespace MPSimulator.Business
 
         /// <summary>
         /// Files ending in ".mpscenario" are loaded directly; any other file is treated as a trace
-        /// and converted. The extension test is an exact, case-sensitive comparison.
+        /// and converted. The extension test ignores the letter case.
         /// </summary>
         public bool LoadSimulatorFile(string filename, bool napaMode)
         {
-            if (Path.GetExtension(filename) == ".mpscenario")
+            if (string.Equals(Path.GetExtension(filename), ".mpscenario", StringComparison.OrdinalIgnoreCase))
             {
                 var fileInfo = new FileInfo(filename);
                 //Remote scenario
@@ -276,9 +276,11 @@ namespace MPSimulator.Business
                 _waitConvertionFinish.Reset();
                 var fileInfo = new FileInfo(filename);
                 SimulatorController.ConvertTrace(fileInfo, napaMode);
-                // Waits at most 10000 ms. On timeout, _conversionResult still holds the previous
-                // conversion's outcome.
-                _waitConvertionFinish.WaitOne(10000);
+                // Waits at most 10000 ms; a conversion that has not ended by then is a failure.
+                if (!_waitConvertionFinish.WaitOne(10000))
+                {
+                    return false;
+                }
                 return _conversionResult;
             }
             return true;

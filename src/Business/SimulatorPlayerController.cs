@@ -324,9 +324,10 @@ namespace MPSimulator.Business
             }
             catch (Exception ex)
             {
-                // Save errors are only traced. The caller gets no failure indication, and a
-                // partially written file may remain, since FileMode.Create truncates it first.
+                // Save errors are traced and passed on to the caller. A partially written file may
+                // remain, since FileMode.Create truncates it first.
                 CFileTools.TraceError(ex);
+                throw;
             }
             
         }
@@ -590,11 +591,12 @@ namespace MPSimulator.Business
 
         private void replayer_CommandExecuted(object sender, CommandExecutedEventArgs e)
         {
-            // Progress weighs the command index by the loop index, so it reaches 100 only on the
-            // last command of the last loop. For example, command 5 of 10 in loop 2 of 4 gives
-            // 5*2*100/40 = 25. The product is evaluated in int before the division, and a zero
-            // total count throws DivideByZeroException.
-            _progressPercentage = e.CurrentCommandIndex * e.CurrentLoopIndex * 100 / (e.TotalCommandCount * e.TotalLoopCount);
+            // Progress counts the commands of the loops already run plus those of this loop, so it
+            // rises steadily and reaches 100 only on the last command of the last loop. For
+            // example, command 5 of 10 in loop 2 of 4 gives (10+5)*100/40 = 37. The product is
+            // evaluated in int before the division, and a zero total count throws
+            // DivideByZeroException.
+            _progressPercentage = ((e.CurrentLoopIndex - 1) * e.TotalCommandCount + e.CurrentCommandIndex) * 100 / (e.TotalCommandCount * e.TotalLoopCount);
 
             ReplayerLogMessage logMessage = null;
 

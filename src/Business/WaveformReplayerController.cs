@@ -92,28 +92,34 @@ namespace MPSimulator.Business
             }
 
             int simuId = CreateSimulator(cardType, dataRate, pollingCommand, addCrcPcd);
-            // Delay and trigger come from the normalised card type; an unsupported type throws
-            // ArgumentOutOfRangeException from the trigger lookup.
-            CMeasureClConfig scopeMeasureClConfig = new CMeasureClConfig { Delay = GetDelay(cardType), RfTrigger = GetTriggerCardEmulation(cardType) };
+            try
+            {
+                // Delay and trigger come from the normalised card type; an unsupported type throws
+                // ArgumentOutOfRangeException from the trigger lookup.
+                CMeasureClConfig scopeMeasureClConfig = new CMeasureClConfig { Delay = GetDelay(cardType), RfTrigger = GetTriggerCardEmulation(cardType) };
 
-            CBurstClConfig burstClConfig = new CBurstClConfig { Enabled = true, GlobalConfig = scopeMeasureClConfig };
+                CBurstClConfig burstClConfig = new CBurstClConfig { Enabled = true, GlobalConfig = scopeMeasureClConfig };
 
-            //Config
-            ntag14443Interface.ActivateSeparatedRx(2);
-            // Input impedance and volt range are set before the burst measure starts so the
-            // capture uses them.
-            misc.SelectInputImpedanceAnalogIn(EAnalogInImpedance.EAnalogInImpedance_1Mohms);
-            scopeBurst.SelectRange(EVoltRange.EVoltRange_05);
+                //Config
+                ntag14443Interface.ActivateSeparatedRx(2);
+                // Input impedance and volt range are set before the burst measure starts so the
+                // capture uses them.
+                misc.SelectInputImpedanceAnalogIn(EAnalogInImpedance.EAnalogInImpedance_1Mohms);
+                scopeBurst.SelectRange(EVoltRange.EVoltRange_05);
 
-            //Starting measure
-            scopeBurst.StartRfBurstMeasure(burstClConfig);
+                //Starting measure
+                scopeBurst.StartRfBurstMeasure(burstClConfig);
 
-            //Replay
-            simuInterface.OpenChannel(2);
-            // The scope is armed first so it records the exchange run here; the simulator is
-            // closed before the result is read.
-            simuInterface.ExecuteSimulator(simuId, timeout);
-            simuInterface.CloseSimulatorAndChannel(simuId);
+                //Replay
+                simuInterface.OpenChannel(2);
+                // The scope is armed first so it records the exchange run here; the simulator is
+                // closed before the result is read, also when a step here fails.
+                simuInterface.ExecuteSimulator(simuId, timeout);
+            }
+            finally
+            {
+                simuInterface.CloseSimulatorAndChannel(simuId);
+            }
 
             //Get Result
             AnalogueMeasurementResult result = scopeBurst.PerformAnalogueMeasurement(EAdvancedAnalogMeasurement.EAnalogMeasureOscillo, cardType, dataRate, true, TempFile);

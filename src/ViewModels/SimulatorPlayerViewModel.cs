@@ -605,7 +605,7 @@ namespace MPSimulator.ViewModels
         catch (Exception ex)
         {
           MessageBoxTools.ShowModal(
-            String.Format("File not found " + openFileDialog.FileName + " : " + ex.Message),
+            String.Format("File not found {0} : {1}", openFileDialog.FileName, ex.Message),
             "Load configuration Error");
         }
         finally
@@ -619,9 +619,8 @@ namespace MPSimulator.ViewModels
 
    
     /// <summary>
-    /// Saves the parameters and current timings to XML. The timings are copied into CurrentScenario
-    /// first, so this expects a loaded scenario; with none, it throws on the null scenario and
-    /// nothing here catches it.
+    /// Saves the parameters and current timings to XML. The timings are also copied into
+    /// CurrentScenario when one is loaded; a failed save is shown to the user.
     /// </summary>
     private void SaveConfiguration()
     {
@@ -646,9 +645,21 @@ namespace MPSimulator.ViewModels
         }
         
         CPersistentContext.SpyAndPlayConfigDirectory = new FileInfo(fileName).Directory.FullName;
-        _controller.Model.CurrentScenario.TimingsReader = SimulatorTimming.GetTimingsReader();
-        _controller.Model.CurrentScenario.TimingsCard = SimulatorTimmingCard.GetTimingsCard();
-        _controller.SaveConfiguration(fileName);
+        if (_controller.Model.CurrentScenario != null)
+        {
+          _controller.Model.CurrentScenario.TimingsReader = SimulatorTimming.GetTimingsReader();
+          _controller.Model.CurrentScenario.TimingsCard = SimulatorTimmingCard.GetTimingsCard();
+        }
+        try
+        {
+          _controller.SaveConfiguration(fileName);
+        }
+        catch (Exception ex)
+        {
+          MessageBoxTools.ShowModal(
+            String.Format("An error occurred while saving file {0}.\r\nMessage : {1}", fileName, ex.Message),
+            "Save configuration Error");
+        }
       }
 
 
@@ -1026,18 +1037,21 @@ namespace MPSimulator.ViewModels
       IsFree = false;
 
       // Outside server mode, a load error is shown but not rethrown, so the lines after this call
-      // still run on whatever scenario is current.
+      // still run on whatever scenario is current, if there is one.
       LoadScenario(selectedFile);
 
-      ScenarioViewModel.FilePath = _model.CurrentScenario.TracePath;
-      IsSaveEnabled = true;
+      if (_model.CurrentScenario != null)
+      {
+        ScenarioViewModel.FilePath = _model.CurrentScenario.TracePath;
+        IsSaveEnabled = true;
+      }
 
     }
 
     /// <summary>
     /// Loads a scenario file and then refreshes the command table, timings and waveform settings.
     /// In server-connect mode errors are rethrown for the caller to handle; otherwise they are
-    /// shown in a dialog.
+    /// shown in a dialog and the current scenario, unchanged, is not refreshed.
     /// </summary>
     public void LoadScenario(FileInfo loadFileInfo)
     {
@@ -1055,6 +1069,7 @@ namespace MPSimulator.ViewModels
         MessageBoxTools.ShowModal(
           String.Format("An error occurred while loading file.\r\nMessage : {0}", ex.Message),
           "Load File Error");
+        return;
       }
       finally
       {

@@ -189,9 +189,10 @@ namespace MPSimulator.ViewModels
         }
 
         /// <summary>
-        /// Inserts the clipboard before the first selected request, or before the first request
-        /// when nothing is selected. For an empty list the target is -1 and every item is appended.
-        /// Example: target 3 with two items inserts at 3 and 4.
+        /// Inserts clones of the clipboard before the first selected request, or before the first
+        /// request when nothing is selected. The target is the 1-based Index less one; for an empty
+        /// list it is the count, so every item is appended. Example: target 3 with two items
+        /// inserts at 3 and 4.
         /// </summary>
         private void Paste()
         {
@@ -208,7 +209,7 @@ namespace MPSimulator.ViewModels
                 temp = MasterModel.CurrentScenario.Requests.OrderBy(r => r.Index).First();
             }
 
-            int target = temp == null ? -1 : temp.Index;
+            int target = temp == null ? MasterModel.CurrentScenario.Requests.Count : temp.Index - 1;
 
             for (int i = 0; i < clipboard.Count; i++)
             {
@@ -217,12 +218,12 @@ namespace MPSimulator.ViewModels
                 {
                     // Each step is recorded in the history right after it is applied, so undo
                     // replays in reverse order.
-                    MasterModel.CurrentScenario.Requests.Insert(index, clipboard[i]);
+                    MasterModel.CurrentScenario.Requests.Insert(index, clipboard[i].Clone() as IReaderRequest);
                     _history.Do(new InsertRequestMemento(index));
                 }
                 else
                 {
-                    MasterModel.CurrentScenario.Requests.Add(clipboard[i]);
+                    MasterModel.CurrentScenario.Requests.Add(clipboard[i].Clone() as IReaderRequest);
                     _history.Do(new AddRequestMemento());
                 }
             }
@@ -267,6 +268,8 @@ namespace MPSimulator.ViewModels
         private void StopOnErrorAction()
         {
             StopOnError = !StopOnError;
+            RaisePropertyChanged("StopOnError");
+            RaisePropertyChanged("StopOnErrorToolTip");
         }
 
         private void MoveDown()

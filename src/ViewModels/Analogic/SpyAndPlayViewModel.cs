@@ -123,6 +123,7 @@ namespace MPSimulator.ViewModels.Analogic
                 _cardType = vm.CardType;
                 RaisePropertyChanged("CardType");
                 _dataRate = vm.DataRate;
+                RaisePropertyChanged("DataRate");
                 _captureDelay = vm.GetDelay();
                 LoadAcquisitionFile(vm.CaptureFileName);
             }
@@ -576,7 +577,7 @@ namespace MPSimulator.ViewModels.Analogic
 
         /// <summary>
         /// Overwrites the whole file with the full list. An empty file name writes nothing, and
-        /// errors are only traced.
+        /// errors are traced and shown to the user.
         /// </summary>
         private void SaveSetup(ObservableCollection<Setup> setups, string vistaFileFileName)
         {
@@ -590,6 +591,7 @@ namespace MPSimulator.ViewModels.Analogic
             catch (Exception e)
             {
                 CErrorTools.TraceError("Spy and play analogic: SaveSetup", e);
+                MessageBoxTools.ShowModal(string.Format("An error occurred while saving the bank.\r\nMessage : {0}", e.Message), "Save Bank Error", EModalMessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -687,9 +689,17 @@ namespace MPSimulator.ViewModels.Analogic
                 signal.Points = Decimation.DecimateSignal(signalReceive.Points, signalAnalyzerTransformation);
                 signal.Points = SignalDemodulation.AmplitudeDemodulateTest(signalReceive.Points, signalAnalyzerTransformation, 100);
                 // Drawing runs on its own task and is not awaited. The measurement loop keeps
-                // going while the graph loads.
+                // going while the graph loads; a failed load is traced and not shown.
                 Task load = RealWaveformViewModel.GraphContent.LoadSignal(signalReceive, false, false);
-                load.ContinueWith(t => RealWaveformViewModel.GraphContent.Show());
+                load.ContinueWith(t =>
+                {
+                    if (t.IsFaulted)
+                    {
+                        CErrorTools.TraceError("Spy and play analogic: LoadSignal", t.Exception);
+                        return;
+                    }
+                    RealWaveformViewModel.GraphContent.Show();
+                });
 
                 IModulation modul;
                 GetModulation(out modul, signal);

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using MPModel.Exceptions;
 using MPScript.Utils.ModulationStrategy;
 using SignalComponentModules.ModulationFinder.ManualModulationFinderControl.ViewModel;
 using SignalProcessing.ObjectModel;
@@ -60,9 +61,17 @@ namespace MPSimulator.ViewModels.Analogic
             }
             // Loading runs as a task; Show is posted back to the captured synchronization context
             // so the graph is touched on the UI thread. This method must therefore be called from
-            // the UI thread.
+            // the UI thread. A failed load is traced and not shown.
             GraphContent.LoadSignal(signal, true, false).ContinueWith(
-                t => GraphContent.Show(),
+                t =>
+                {
+                    if (t.IsFaulted)
+                    {
+                        CErrorTools.TraceError("Waveform: LoadSignal", t.Exception);
+                        return;
+                    }
+                    GraphContent.Show();
+                },
                 TaskScheduler.FromCurrentSynchronizationContext());
         }
 

@@ -225,8 +225,7 @@ namespace MPSimulator.ViewModels.Waveform
                     _currentToleranceModulation = ToleranceModulation;
                 }
 
-                // This uses the fixed tolerances, not the current ones, so a step can accept a
-                // value that the final check still rejects.
+                // This uses the current tolerances, as the adjusters do.
                 SolutionFound = IsSolutionGood();
 
                 if (!SolutionFound)
@@ -305,10 +304,10 @@ namespace MPSimulator.ViewModels.Waveform
             double deltaOvershoot = Math.Abs(OvershootMeasured - OvershootExpected);
 
             return (deltaT1 <= ToleranceTimingT1 &&
-                    deltaT2 <= ToleranceTiming &&
-                    deltaT3 <= ToleranceTiming &&
-                    deltaT4 <= ToleranceTiming &&
-                    deltaOvershoot <= ToleranceModulation);
+                    deltaT2 <= _currentToleranceTiming &&
+                    deltaT3 <= _currentToleranceTiming &&
+                    deltaT4 <= _currentToleranceTiming &&
+                    deltaOvershoot <= _currentToleranceModulation);
         }
 
         /// <summary>
