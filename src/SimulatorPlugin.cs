@@ -670,11 +670,11 @@ namespace MPSimulator
                         // The handler is attached before the simulation starts so a quickly
                         // finishing run still sets the event.
                         SimulatorController.ActionFinished += SimulatorControllerOnActionFinished;
-                        _waitSimunationFinish.Reset();
+                        _waitSimulationFinish.Reset();
                         SimulatorController.StartSimulation(stopOnError);
                         // Waits at most 100000 ms (10 * 10000) whatever the timeout parameter
                         // says; a run that has not finished by then fails.
-                        bool finished = _waitSimunationFinish.WaitOne(10 * 10000);
+                        bool finished = _waitSimulationFinish.WaitOne(10 * 10000);
                         SimulatorController.ActionFinished -= SimulatorControllerOnActionFinished;
                         if (!finished)
                         {
@@ -722,7 +722,7 @@ namespace MPSimulator
         /// </summary>
         private void SimulatorControllerOnActionFinished(object sender, SimulationResultEventArgs simulationResultEventArgs)
         {
-            _waitSimunationFinish.Set();
+            _waitSimulationFinish.Set();
         }
 
         #endregion

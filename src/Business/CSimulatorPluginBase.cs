@@ -31,12 +31,12 @@ namespace MPSimulator.Business
         /// Signalled by the conversion-terminated handler so that LoadSimulatorFile can block until
         /// a trace conversion ends.
         /// </summary>
-        private AutoResetEvent _waitConvertionFinish = new AutoResetEvent(false);
+        private AutoResetEvent _waitConversionFinish = new AutoResetEvent(false);
         /// <summary>
         /// Set when the controller reports an action finished, after the results have been stored
         /// in _actionResult.
         /// </summary>
-        protected AutoResetEvent _waitSimunationFinish = new AutoResetEvent(false);
+        protected AutoResetEvent _waitSimulationFinish = new AutoResetEvent(false);
         /// <summary>
         /// Written by the action-finished handler before the wait handle is set, so a waiter sees
         /// the results of the action that woke it.
@@ -273,11 +273,11 @@ namespace MPSimulator.Business
             {
                 // Reset before starting, so a signal left over from an earlier conversion cannot
                 // end this wait early.
-                _waitConvertionFinish.Reset();
+                _waitConversionFinish.Reset();
                 var fileInfo = new FileInfo(filename);
                 SimulatorController.ConvertTrace(fileInfo, napaMode);
                 // Waits at most 10000 ms; a conversion that has not ended by then is a failure.
-                if (!_waitConvertionFinish.WaitOne(10000))
+                if (!_waitConversionFinish.WaitOne(10000))
                 {
                     return false;
                 }
@@ -290,13 +290,13 @@ namespace MPSimulator.Business
         {
             // A conversion counts as successful only when it finished with no LastError.
             _conversionResult = (e.LastError == null);
-            _waitConvertionFinish.Set();
+            _waitConversionFinish.Set();
         }
 
         private void SimulatorController_ActionFinish(object sender, SimulationResultEventArgs simulationResultEventArgs)
         {
             _actionResult = simulationResultEventArgs.Results;
-            _waitSimunationFinish.Set();
+            _waitSimulationFinish.Set();
         }
 
         public virtual void OnExit()

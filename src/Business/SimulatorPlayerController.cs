@@ -304,8 +304,8 @@ namespace MPSimulator.Business
             // Parameters are applied before both timing sets. A deserialization failure leaves the
             // model unchanged, because nothing is assigned until after the file has been read.
             Model.SimulatorParameters.SetAllValue(config.SimulatorParameters);
-            Model.SimulatorTimming.initTiming(config.TimingsReader);
-            Model.SimulatorTimmingCard.initTiming(config.TimingsCard);
+            Model.SimulatorTimming.InitTiming(config.TimingsReader);
+            Model.SimulatorTimmingCard.InitTiming(config.TimingsCard);
         }
 
         public void SaveConfiguration(string filename)
@@ -528,7 +528,7 @@ namespace MPSimulator.Business
 
                     replayer.CommandExecuted += replayer_CommandExecuted;
                     replayer.TextMessageAvailable += replayer_TextMessageAvailable;
-                    replayer.TextMessageError += replayer_TextMessagError;
+                    replayer.TextMessageError += replayer_TextMessageError;
 
                     replayerResults = replayer.ExecuteScriptNative(scriptConverter.GeneratedScript, token, stopOnError, _spyFilename);
                 }
@@ -543,7 +543,7 @@ namespace MPSimulator.Business
 
                     replayer.CommandExecuted += replayer_CommandExecuted;
                     replayer.TextMessageAvailable += replayer_TextMessageAvailable;
-                    replayer.TextMessageError += replayer_TextMessagError;
+                    replayer.TextMessageError += replayer_TextMessageError;
 
                     replayerResults = replayer.ExecuteScriptNative(scriptConverter.GeneratedScript, token, stopOnError, _spyFilename);
                 }
@@ -583,7 +583,7 @@ namespace MPSimulator.Business
             ResultRemote.Add(e.Message);
         }
 
-        private void replayer_TextMessagError(object sender, TextMessageAvailableEventArgs e)
+        private void replayer_TextMessageError(object sender, TextMessageAvailableEventArgs e)
         {
             OnProgressChanged(new ProgressChangedEventArgs<ReplayerLogMessage>(_progressPercentage, ReplayerLogMessage.GetErrorLogMessage(e.Message), null));
             ResultRemote.Add(e.Message);

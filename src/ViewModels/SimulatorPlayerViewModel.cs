@@ -520,7 +520,7 @@ namespace MPSimulator.ViewModels
       StopSimulationCommand = new RelayCommand(StopSimulation, CanStopSimulation);
       // These commands have no CanExecute predicate, so they stay enabled whatever IsFree or the
       // running state is.
-      LoadConfigCommand = new RelayCommand(LoadConfigration);
+      LoadConfigCommand = new RelayCommand(LoadConfiguration);
       SaveConfigCommand = new RelayCommand(SaveConfiguration);
       OpenAcquisition = new RelayCommand(OnImportAcquisition);
       SaveInBankCommand = new RelayCommand(OnSaveInBank);
@@ -575,15 +575,15 @@ namespace MPSimulator.ViewModels
     /// view models. Any failure shows a "File not found" message, even when the file was present
     /// and the load itself failed.
     /// </summary>
-    private void LoadConfigration()
+    private void LoadConfiguration()
     {
-      var iniialDirectory = CPersistentContext.SpyAndPlayConfigDirectory;
+      var initialDirectory = CPersistentContext.SpyAndPlayConfigDirectory;
       var openFileDialog = new VistaOpenFileDialog
       {
         DefaultExt = "xml",
         AddExtension = true,
         Filter = "Spy&Play Confifiguration file|*.xml",
-        InitialDirectory = iniialDirectory
+        InitialDirectory = initialDirectory
       };
 
       if (openFileDialog.ShowDialog() == true)
@@ -624,14 +624,14 @@ namespace MPSimulator.ViewModels
     /// </summary>
     private void SaveConfiguration()
     {
-      var iniialDirectory = CPersistentContext.SpyAndPlayConfigDirectory;
+      var initialDirectory = CPersistentContext.SpyAndPlayConfigDirectory;
 
       var saveFileDialog = new VistaSaveFileDialog
       {
         AddExtension = true,
         DefaultExt = "xml",
         Filter = "Spy&Play Configuration file|*.xml",
-        InitialDirectory = iniialDirectory
+        InitialDirectory = initialDirectory
       };
       if (saveFileDialog.ShowDialog() == true)
       {
@@ -688,8 +688,8 @@ namespace MPSimulator.ViewModels
       // This reads CurrentScenario even when the conversion failed, so it relies on a scenario
       // object being present in both cases.
       ScenarioViewModel.TotalCommands = CurrentScenario.Requests.Count;
-      SimulatorTimming.initTiming(CurrentScenario.TimingsReader);
-      SimulatorTimmingCard.initTiming(CurrentScenario.TimingsCard);
+      SimulatorTimming.InitTiming(CurrentScenario.TimingsReader);
+      SimulatorTimmingCard.InitTiming(CurrentScenario.TimingsCard);
      // InitWaveformInfo is run through CrossThreadUtility because this event may be raised off the
      // UI thread.
      CrossThreadUtility.InvokeAction(() =>  SimulatorParameters.InitWaveformInfo(CurrentScenario.WaveformInfo));
@@ -1080,8 +1080,8 @@ namespace MPSimulator.ViewModels
       SetCommandLines();
 
         // on initialise les timings reader et les timings cards
-      SimulatorTimming.initTiming(CurrentScenario.TimingsReader);
-      SimulatorTimmingCard.initTiming(CurrentScenario.TimingsCard);
+      SimulatorTimming.InitTiming(CurrentScenario.TimingsReader);
+      SimulatorTimmingCard.InitTiming(CurrentScenario.TimingsCard);
  
         // on initialise les parametres de la simulation
       SimulatorParameters.InitWaveformInfo(CurrentScenario.WaveformInfo);
@@ -1096,7 +1096,7 @@ namespace MPSimulator.ViewModels
     }
 
 
-    public void DeselectRequeste()
+    public void DeselectRequests()
     {
       foreach (var request in CurrentScenario.Requests)
       {

@@ -322,7 +322,7 @@ namespace MPSimulator.ViewModels
         /// Setters skip values equal to the current ones, so the explicit notifications afterwards
         /// make sure the view refreshes every field even when nothing changed.
         /// </summary>
-        public void initTiming(ScenarioTimingsCard modelCard)
+        public void InitTiming(ScenarioTimingsCard modelCard)
         {
             Fdt = modelCard.FdtPcd;
             SofLow = modelCard.SofLow;
@@ -342,7 +342,7 @@ namespace MPSimulator.ViewModels
         }
 
         /// <summary>
-        /// Starts from a fresh default model until initTiming or UpdateValue fills it.
+        /// Starts from a fresh default model until InitTiming or UpdateValue fills it.
         /// </summary>
         public SimulatorTimmingCardViewModel()
         {

@@ -335,7 +335,7 @@ namespace MPSimulator.ViewModels
         /// The explicit notifications refresh every field even when the setters skipped unchanged
         /// values.
         /// </summary>
-        public void initTiming(ScenarioTimingsReader modelReader)
+        public void InitTiming(ScenarioTimingsReader modelReader)
         {
             Fwt = modelReader.Fwt;
             Fdt = modelReader.FdtPcd;

@@ -13,7 +13,7 @@ namespace MPSimulator.ViewModels.Analogic
         /// length after the last are kept, so the pause shows with the carrier level around it.
         /// A modulation without measured places leaves the signal whole.
         /// </summary>
-        private void CutGenratorSignal(Signal signal, IModulation modulation)
+        private void CutGeneratorSignal(Signal signal, IModulation modulation)
         {
             var cursors = ModulationStrategyFactory.GetModulationStrategy(modulation).GetSignalCursorsPairs();
             if (cursors == null || cursors.Count == 0)

@@ -66,7 +66,7 @@ namespace MPSimulator.ViewModels.Analogic
         private ObservableCollection<Setup> _setups;
         private int _iteration;
         private bool _setupEnable;
-        private string _curretnBankFilename;
+        private string _currentBankFilename;
         private int _captureDelay;
 
         public SpyAndPlayViewModel(SimulatorPlayerController controller)
@@ -89,7 +89,7 @@ namespace MPSimulator.ViewModels.Analogic
             if (File.Exists(CPersistentContext.SetupSapLastFilename))
             {
                 LoadSetupFile(CPersistentContext.SetupSapLastFilename);
-                _curretnBankFilename = CPersistentContext.SetupSapLastFilename;
+                _currentBankFilename = CPersistentContext.SetupSapLastFilename;
             }
         }
 
@@ -225,7 +225,7 @@ namespace MPSimulator.ViewModels.Analogic
 
                 CPersistentContext.SetupSAPDirectory = file.Directory.FullName;
                 CPersistentContext.SetupSapLastFilename = fileDialog.FileName;
-                _curretnBankFilename = fileDialog.FileName;
+                _currentBankFilename = fileDialog.FileName;
                 Setups.Clear();
             }
         }
@@ -236,7 +236,7 @@ namespace MPSimulator.ViewModels.Analogic
         private void OnDeleteSetup(Setup obj)
         {
             Setups.Remove(obj);
-            SaveSetup(Setups, _curretnBankFilename);
+            SaveSetup(Setups, _currentBankFilename);
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace MPSimulator.ViewModels.Analogic
             CPersistentContext.SetupSapLastFilename = dialog.FileName;
 
             SaveSetup(Setups, dialog.FileName);
-            _curretnBankFilename = dialog.FileName;
+            _currentBankFilename = dialog.FileName;
         }
 
         private void OnOpenSetup()
@@ -361,7 +361,7 @@ namespace MPSimulator.ViewModels.Analogic
                                     RealWaveformViewModel = new WaveformViewModel { HeaderValue = "Value" };
                                 }
                                 DeleteSomeCursors(result.Signal);
-                                CutGenratorSignal(result.Signal, result.Modulation);
+                                CutGeneratorSignal(result.Signal, result.Modulation);
                                 RealWaveformViewModel.CreateAndDrawWaveform(result.Signal, result.Modulation);
 
                                 SetupEnable = true;
@@ -426,11 +426,11 @@ namespace MPSimulator.ViewModels.Analogic
             setup.Iteration = _iteration;
             Setups.Add(setup);
 
-            if (string.IsNullOrEmpty(_curretnBankFilename))
+            if (string.IsNullOrEmpty(_currentBankFilename))
             {
-                _curretnBankFilename = Path.Combine(CPersistentContext.SetupSAPDirectory, "Default.mpsetup");
+                _currentBankFilename = Path.Combine(CPersistentContext.SetupSAPDirectory, "Default.mpsetup");
             }
-            SaveSetup(Setups, _curretnBankFilename);            
+            SaveSetup(Setups, _currentBankFilename);            
         }
         private EModulationType GetModulationType(EClCardType cardType)
         {

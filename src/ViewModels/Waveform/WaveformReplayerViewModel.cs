@@ -41,7 +41,7 @@ namespace MPSimulator.ViewModels.Waveform
             CloseCommand = new RelayCommand(OnClose);
 
             _scenarioTimeout = 2000;
-            // The default polling command matches the Type A case in UpdateDefaultPoling.
+            // The default polling command matches the Type A case in UpdateDefaultPolling.
             _pollingCommand = "26";
         }
 
@@ -130,7 +130,7 @@ namespace MPSimulator.ViewModels.Waveform
                 {
                     DataRate = EClDataRateRx.DR_ASK_106;
                 }
-                UpdateDefaultPoling();
+                UpdateDefaultPolling();
             }
         }
 
@@ -177,7 +177,7 @@ namespace MPSimulator.ViewModels.Waveform
 
 
 
-        private void UpdateDefaultPoling()
+        private void UpdateDefaultPolling()
         {
             // Card types with no matching case leave the previous polling command and CRC setting
             // unchanged.
