@@ -45,7 +45,7 @@ namespace MPSimulator
             get
             {
                 _designHasBeenInit = true;
-                return _mainWindow.Value;
+                return _mainView.Value;
             }
         }
         #endregion
@@ -97,7 +97,7 @@ namespace MPSimulator
         public override object GetPluginView()
         {
             _designHasBeenInit = true;
-            return _mainWindow.Value;
+            return _mainView.Value;
         }
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace MPSimulator
             _viewModelLocator = ViewModelLocator.Instance;
 
             // The view is built on first access only; its loaded callback then runs LoadLayout.
-            _mainWindow = new Lazy<SimulatorPlayerView>(() => new SimulatorPlayerView(myResourceDictionary, OnPluginLoaded)
+            _mainView = new Lazy<SimulatorPlayerView>(() => new SimulatorPlayerView(myResourceDictionary, OnPluginLoaded)
             {
                 DataContext = _viewModelLocator.SimulatorPlayerViewModel
             });
@@ -178,7 +178,7 @@ namespace MPSimulator
 
         #region Members
 
-        private Lazy<SimulatorPlayerView> _mainWindow;
+        private Lazy<SimulatorPlayerView> _mainView;
 
         private bool _loadLayoutOk;
 
@@ -744,9 +744,9 @@ namespace MPSimulator
 
         public void SaveLayout()
         {
-            if (_mainWindow != null && _designHasBeenInit)
+            if (_mainView != null && _designHasBeenInit)
             {
-                _mainWindow.Value.SaveLayout();
+                _mainView.Value.SaveLayout();
             }
         }
 
@@ -757,7 +757,7 @@ namespace MPSimulator
         public void LoadLayout()
         {
             
-            if (!_mainWindow.Value.IsLoaded)
+            if (!_mainView.Value.IsLoaded)
             {
                 return;
             }
@@ -767,14 +767,14 @@ namespace MPSimulator
                 return;
             }
 
-            _mainWindow.Value.LoadLayout(null);
+            _mainView.Value.LoadLayout(null);
 
             _loadLayoutOk = true;
         }
 
         public void ResetLayout()
         {
-            _mainWindow.Value.ResetLayout();
+            _mainView.Value.ResetLayout();
         }
 
         public override void OnExit()

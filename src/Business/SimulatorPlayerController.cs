@@ -316,10 +316,10 @@ namespace MPSimulator.Business
                 var s = new XmlSerializer(typeof (ConfigurationSimulation));
                 using (FileStream fs = File.Open(filename.Replace('/', Path.DirectorySeparatorChar), FileMode.Create))
                 {
-                    var textReader = new StreamWriter(fs);
+                    var textWriter = new StreamWriter(fs);
 
-                    s.Serialize(textReader, config);
-                    textReader.Close();
+                    s.Serialize(textWriter, config);
+                    textWriter.Close();
                 }
             }
             catch (Exception ex)

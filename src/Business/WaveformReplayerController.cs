@@ -219,7 +219,7 @@ namespace MPSimulator.Business
             {
                 CClChangeDataRate chg = new CClChangeDataRate(Coupler) //Change the data rate of the next rx frame only
                     {
-                        Pcd = CClDataRateTxList.ListClDataRateTx.First(t => t.DataRate == GetDataRateRxFromTx(dataRate)), //Contactless request daa rate
+                        Pcd = CClDataRateTxList.ListClDataRateTx.First(t => t.DataRate == GetDataRateTxFromRx(dataRate)), //Contactless request data rate
                         Picc = CClDataRateRxList.ListClDataRateRx.First(t => t.DataRate == dataRate) //Response data rate
                     };
                 simuInterface.AddToSimulator(chg);
@@ -255,7 +255,7 @@ namespace MPSimulator.Business
             return simuId;
         }
 
-        private EClDataRateTx GetDataRateRxFromTx(EClDataRateRx rx)
+        private EClDataRateTx GetDataRateTxFromRx(EClDataRateRx rx)
         {
             switch (rx)
             {

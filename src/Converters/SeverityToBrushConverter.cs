@@ -15,24 +15,24 @@ namespace MPSimulator.Converters
 
         public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var severity = Colors.White;
+            var color = Colors.White;
             if (value is LogMessageSeverity)
             {
                 switch ((LogMessageSeverity) value)
                 {
                     case LogMessageSeverity.Error:
                     case LogMessageSeverity.Fatal:
-                        severity = Colors.Red;
+                        color = Colors.Red;
                         break;
                     case LogMessageSeverity.Warning:
-                        severity = Colors.Orange;
+                        color = Colors.Orange;
                         break;
                     case LogMessageSeverity.Info:
-                        severity = Colors.Transparent;
+                        color = Colors.Transparent;
                         break;
                 }
             }
-            return new SolidColorBrush(severity);
+            return new SolidColorBrush(color);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

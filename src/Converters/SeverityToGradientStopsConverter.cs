@@ -17,13 +17,13 @@ namespace MPSimulator.Converters
         {
             if (value is LogMessageSeverity)
             {
-                var scenarioTypeType = (LogMessageSeverity) value;
+                var severity = (LogMessageSeverity) value;
 
                 var stop1 = Colors.Blue;
                 var stop2 = Colors.LightBlue;
                 var stop3 = Colors.DarkBlue;
 
-                switch (scenarioTypeType)
+                switch (severity)
                 {
                     case LogMessageSeverity.Error:
                         stop1 = Colors.Red;

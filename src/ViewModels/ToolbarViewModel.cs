@@ -167,16 +167,16 @@ namespace MPSimulator.ViewModels
                 return;
             }
 
-            List<IReaderRequest> tmp = new List<IReaderRequest>();
+            List<IReaderRequest> clones = new List<IReaderRequest>();
             foreach (IReaderRequest request in MasterModel.SelectedRequests.OrderBy(t => t.Index))
             {
                 IReaderRequest clone = request.Clone() as IReaderRequest;
-                tmp.Add(clone);
+                clones.Add(clone);
             }
 
             // The clipboard is filled only after every clone is made.
             _clipboard.Clear();
-            foreach (IReaderRequest request in tmp)
+            foreach (IReaderRequest request in clones)
             {
                 _clipboard.Add(request);
             }
@@ -202,14 +202,14 @@ namespace MPSimulator.ViewModels
                 return;
             }
 
-            IReaderRequest temp = MasterModel.SelectedRequests.OrderBy(r => r.Index).FirstOrDefault();
+            IReaderRequest firstRequest = MasterModel.SelectedRequests.OrderBy(r => r.Index).FirstOrDefault();
 
-            if (temp == null && MasterModel.CurrentScenario.Requests.Count > 0)
+            if (firstRequest == null && MasterModel.CurrentScenario.Requests.Count > 0)
             {
-                temp = MasterModel.CurrentScenario.Requests.OrderBy(r => r.Index).First();
+                firstRequest = MasterModel.CurrentScenario.Requests.OrderBy(r => r.Index).First();
             }
 
-            int target = temp == null ? MasterModel.CurrentScenario.Requests.Count : temp.Index - 1;
+            int target = firstRequest == null ? MasterModel.CurrentScenario.Requests.Count : firstRequest.Index - 1;
 
             for (int i = 0; i < clipboard.Count; i++)
             {
@@ -237,10 +237,10 @@ namespace MPSimulator.ViewModels
         /// </summary>
         private void Delete()
         {
-            List<IReaderRequest> tmp = MasterModel.SelectedRequests.ToList();
+            List<IReaderRequest> selection = MasterModel.SelectedRequests.ToList();
             MasterModel.SelectedRequests.Clear();
 
-            foreach (IReaderRequest request in tmp.OrderBy(r => r.Index))
+            foreach (IReaderRequest request in selection.OrderBy(r => r.Index))
             {
                 int index = MasterModel.CurrentScenario.Requests.IndexOf(request);
                 MasterModel.CurrentScenario.Requests.RemoveAt(index);

@@ -579,13 +579,13 @@ namespace MPSimulator.ViewModels.Analogic
         /// Overwrites the whole file with the full list. An empty file name writes nothing, and
         /// errors are traced and shown to the user.
         /// </summary>
-        private void SaveSetup(ObservableCollection<Setup> setups, string vistaFileFileName)
+        private void SaveSetup(ObservableCollection<Setup> setups, string filename)
         {
             try
             {
-                if (!string.IsNullOrEmpty(vistaFileFileName))
+                if (!string.IsNullOrEmpty(filename))
                 {
-                    SerializerHelper.Serialize(File.Open(vistaFileFileName, System.IO.FileMode.Create), setups);
+                    SerializerHelper.Serialize(File.Open(filename, System.IO.FileMode.Create), setups);
                 }
             }
             catch (Exception e)
