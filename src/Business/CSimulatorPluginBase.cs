@@ -170,8 +170,8 @@ namespace MPSimulator.Business
             }
             else if (args != null)
             {
-                ChangeCoupler((object)args.Coupler as ICoupler);
-                CSimulatorPluginBase.Coupler = (ICoupler)args.Coupler;
+                ChangeCoupler(args.Coupler);
+                CSimulatorPluginBase.Coupler = args.Coupler;
             }
             else
             {

@@ -291,7 +291,7 @@ namespace MPSimulator.Business
         public void LoadConfiguration(string filename)
         {
             var s = new XmlSerializer(typeof(ConfigurationSimulation));
-            ConfigurationSimulation config = new ConfigurationSimulation();
+            ConfigurationSimulation config;
             // Forward slashes are converted to the platform separator, so paths sent by a remote
             // client with '/' can still be opened.
             using (FileStream fs = File.Open(filename.Replace('/', Path.DirectorySeparatorChar), FileMode.Open))

@@ -122,9 +122,7 @@ namespace MPSimulator.Business
             }
 
             //Get Result
-            AnalogueMeasurementResult result = scopeBurst.PerformAnalogueMeasurement(EAdvancedAnalogMeasurement.EAnalogMeasureOscillo, cardType, dataRate, true, TempFile);
-
-            return result;
+            return scopeBurst.PerformAnalogueMeasurement(EAdvancedAnalogMeasurement.EAnalogMeasureOscillo, cardType, dataRate, true, TempFile);
         }
 
         /// <summary>
@@ -208,10 +206,8 @@ namespace MPSimulator.Business
         /// </summary>
         private int CreateSimulator(EClCardType cardType, EClDataRateRx dataRate, string pollingCommand, bool addCrcPcd)
         {
-            int simuId = 0;
-
             CContactlessSimulator simuInterface = (CContactlessSimulator)Coupler.GetProtocolInterface(EProtocolInterface.Simulator_ContactLess);
-            simuId = simuInterface.OpenSimulator();
+            int simuId = simuInterface.OpenSimulator();
 
             // For type A, the request rate is the transmit rate matching the chosen receive rate;
             // First throws if either list has no match.

@@ -18,6 +18,7 @@ using Ookii.Dialogs.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Input;
 
@@ -635,8 +636,7 @@ namespace MPSimulator.ViewModels
       };
       if (saveFileDialog.ShowDialog() == true)
       {
-        string fileName;
-        fileName = saveFileDialog.FileName;
+        string fileName = saveFileDialog.FileName;
 
         // The check is case-sensitive, so "a.XML" becomes "a.XML.xml".
         if (!fileName.EndsWith(".xml"))
@@ -676,7 +676,7 @@ namespace MPSimulator.ViewModels
     /// Restores the idle state after a trace conversion, whether it succeeded or failed. If it
     /// failed, e.LastError is expected to be non-null.
     /// </summary>
-    private void Controller_ConversionTerminated(Object sender, MPReplay.Business.ConversionTerminatedEventArgs e)
+    private void Controller_ConversionTerminated(Object sender, ConversionTerminatedEventArgs e)
     {
       IsStartSimulationEnabled = true;
       IsStopSimulationEnabled = false;
@@ -898,7 +898,7 @@ namespace MPSimulator.ViewModels
 
       string defaultFileName = String.Format("{0}{1}", fileName, ".mpscript");
       string directoryDefaultPath = CPersistentContext.ScriptDirectory;
-      if (String.IsNullOrWhiteSpace(directoryDefaultPath) || !global::Alphaleonis.Win32.Filesystem.Directory.Exists(directoryDefaultPath))
+      if (String.IsNullOrWhiteSpace(directoryDefaultPath) || !Directory.Exists(directoryDefaultPath))
       {
         directoryDefaultPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
       }
@@ -938,7 +938,7 @@ namespace MPSimulator.ViewModels
         // again.
         if (CPersistentContext.ScriptRecentFiles == null)
         {
-          CPersistentContext.ScriptRecentFiles = new global::System.Collections.Specialized.StringCollection();
+          CPersistentContext.ScriptRecentFiles = new StringCollection();
         }
         CPersistentContext.ScriptRecentFiles.Add(selectedFile.FullName);
         CPersistentContext.Save();

@@ -124,7 +124,7 @@ namespace MPSimulator.Business.Analogic
 
             // Decimation must run before demodulation, since the demodulator works on the
             // decimated points.
-            signal.Points = (SignalProcessing.FilterFunctions.Decimation.DecimateSignal(signal.Points, transformation));
+            signal.Points = Decimation.DecimateSignal(signal.Points, transformation);
             signal.Points = SignalProcessing.DemodulatorFunctions.SignalDemodulation.AmplitudeDemodulate(signal.Points, transformation);
             // Keeps the reported sampling rate consistent with the decimated points. With
             // DecimationLevel 1 it is unchanged.
@@ -165,7 +165,7 @@ namespace MPSimulator.Business.Analogic
         /// </summary>
         private SignalAnalyzerTransformation GetAnalyzerTransformation()
         {
-            var transformation = new SignalAnalyzerTransformation
+            return new SignalAnalyzerTransformation
             {
                 PreDecimationFilters = new List<AbstractFilter>()
                 ,
@@ -248,7 +248,6 @@ namespace MPSimulator.Business.Analogic
                 SamplingRate = 135600000,
                 CarrierFrequency = 13560000
             };
-            return transformation;
         }
         #endregion
     }

@@ -77,8 +77,7 @@ namespace MPSimulator.Business.Analogic
             var falls = CreateFallPoints(200, 1000, 0);
             var rises = CreateRisePoints(200, 1000, 0);
 
-            var result = new WaveShapeReturn { FallingEdge = falls, RisingEdge = rises, PauseTime = 2.5E-6, SignalSamplingRate = 1.356E+8 };
-            return result;
+            return new WaveShapeReturn { FallingEdge = falls, RisingEdge = rises, PauseTime = 2.5E-6, SignalSamplingRate = 1.356E+8 };
         }
 
 
@@ -89,7 +88,7 @@ namespace MPSimulator.Business.Analogic
         {
             // Same transformation as in AutomaticModulationSapFinder. A change to one should be
             // reflected in the other to keep demodulation results comparable.
-            var transformation = new SignalAnalyzerTransformation
+            return new SignalAnalyzerTransformation
             {
                 PreDecimationFilters = new List<AbstractFilter>()
                 ,
@@ -177,7 +176,6 @@ namespace MPSimulator.Business.Analogic
                 SamplingRate = 135600000,
                 CarrierFrequency = 13560000
             };
-            return transformation;
         }
 
     }

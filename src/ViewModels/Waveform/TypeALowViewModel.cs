@@ -182,7 +182,7 @@ namespace MPSimulator.ViewModels.Waveform
                 // Reinit the solve algorithm
                 _currentParameters = null;
                 _nbLoop = 0;
-                _currentStep = 0;
+                _currentStep = FirstStep;
             }
             else
             {
@@ -432,7 +432,7 @@ namespace MPSimulator.ViewModels.Waveform
             this.T1Measured = this.T2Measured = this.T3Measured = this.T4Measured = 0;
             this.OvershootMeasured = 0; 
             _nbLoop = 0;
-            _currentStep = 0;
+            _currentStep = FirstStep;
 
             this.WaveformParameters = null;
         }
