@@ -652,13 +652,13 @@ namespace MPSimulator
                     SimulatorController.SetSpyPath(replayFilename);
                 }
 
-                bool ok2 = false;
+                bool fileLoaded = false;
                 CrossThreadUtility.InvokeAction(() =>
                 {
-                    ok2 = LoadSimulatorFile(filename, napaMode);
+                    fileLoaded = LoadSimulatorFile(filename, napaMode);
                 });
 
-                if (ok2)
+                if (fileLoaded)
                 {
                     try
                     {

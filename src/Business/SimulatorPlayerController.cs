@@ -290,7 +290,7 @@ namespace MPSimulator.Business
 
         public void LoadConfiguration(string filename)
         {
-            var s = new XmlSerializer(typeof(ConfigurationSimulation));
+            var serializer = new XmlSerializer(typeof(ConfigurationSimulation));
             ConfigurationSimulation config;
             // Forward slashes are converted to the platform separator, so paths sent by a remote
             // client with '/' can still be opened.
@@ -298,7 +298,7 @@ namespace MPSimulator.Business
             {
                 var textReader = new StreamReader(fs);
 
-                config = (ConfigurationSimulation) s.Deserialize(textReader);
+                config = (ConfigurationSimulation) serializer.Deserialize(textReader);
                 textReader.Close();
             }
             // Parameters are applied before both timing sets. A deserialization failure leaves the
@@ -313,12 +313,12 @@ namespace MPSimulator.Business
             try
             {
                 var config = new ConfigurationSimulation(Model.SimulatorParameters, Model.SimulatorTimming.GetTimingsReader(), Model.SimulatorTimmingCard.GetTimingsCard());
-                var s = new XmlSerializer(typeof (ConfigurationSimulation));
+                var serializer = new XmlSerializer(typeof (ConfigurationSimulation));
                 using (FileStream fs = File.Open(filename.Replace('/', Path.DirectorySeparatorChar), FileMode.Create))
                 {
                     var textWriter = new StreamWriter(fs);
 
-                    s.Serialize(textWriter, config);
+                    serializer.Serialize(textWriter, config);
                     textWriter.Close();
                 }
             }

@@ -233,9 +233,9 @@ namespace MPSimulator.ViewModels.Analogic
         /// <summary>
         /// Every delete rewrites the current bank file at once.
         /// </summary>
-        private void OnDeleteSetup(Setup obj)
+        private void OnDeleteSetup(Setup setup)
         {
-            Setups.Remove(obj);
+            Setups.Remove(setup);
             SaveSetup(Setups, _currentBankFilename);
         }
 
